@@ -44,6 +44,31 @@ internal class SCLOGFONT
 		// The face name is padded to exactly 32 characters to fill the fixed-size buffer.
 		this.lfFaceName = new string(' ', 32);
 	}
+
+	/// <summary>
+	/// Copies this font, face name included, into a native wide LOGFONT.
+	/// </summary>
+	unsafe public void GetLogFontW(tagLOGFONTW* plf)
+	{
+		plf->lfHeight = lfHeight;
+		plf->lfWidth = lfWidth;
+		plf->lfEscapement = lfEscapement;
+		plf->lfOrientation = lfOrientation;
+		plf->lfWeight = lfWeight;
+		plf->lfItalic = lfItalic;
+		plf->lfUnderline = lfUnderline;
+		plf->lfStrikeOut = lfStrikeOut;
+		plf->lfCharSet = lfCharSet;
+		plf->lfOutPrecision = lfOutPrecision;
+		plf->lfClipPrecision = lfClipPrecision;
+		plf->lfQuality = lfQuality;
+		plf->lfPitchAndFamily = lfPitchAndFamily;
+		int length = Math.Min(lfFaceName.Length, 31);
+		for (int i = 0; i < 32; i++)
+		{
+			plf->lfFaceName[i] = i < length ? lfFaceName[i] : '\0';
+		}
+	}
 }
 
 public class SCNativeWindow : NativeWindow, IDisposable
@@ -76,12 +101,12 @@ public class SCNativeWindow : NativeWindow, IDisposable
 		// The offset of 4 bytes into gl_SkfManager selects the list of per-thread control
 		// managers; the lookup uses the calling thread, so this must run on the thread that owns
 		// the control.
-		ctrlMgr=Module1.GetControlsManager((CListOfCtrlManagers *)((byte *)Module1.gl_SkfManager+4), Module1.GetCurrentThreadId());
+		ctrlMgr=Module.GetControlsManager((CListOfCtrlManagers *)((byte *)Module.gl_SkfManager+4), Module.GetCurrentThreadId());
         if(e.Control != null)
         {
 		    // Handle is read on a control that is being removed, and the pointer is cut to 32
 		    // bits.
-		    Module1.RemoveControl(ctrlMgr, e.Control.Handle.ToInt32());
+		    Module.RemoveControl(ctrlMgr, e.Control.Handle.ToInt32());
         }
 	}
 

@@ -2,11 +2,17 @@ using System;
 using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
 using System.Security;
 using System.Windows.Forms;
 
 internal class Module
 {
+    /// <summary>
+    /// The native skin engine library; here the stand-in built from stubs/skinengine.c.
+    /// </summary>
+    private const string Engine = "SyraViaEngine";
+
     /// <summary>
     /// E_OUTOFMEMORY, which is mapped to a memory exception in ThrowHResult.
     /// </summary>
@@ -25,21 +31,26 @@ internal class Module
     /// </summary>
     private const int ColorWindowText = 8;
 
+    [DllImport("libc")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* malloc(uint size);
+    [DllImport("libc")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void free(void* memory);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int InterlockedExchange(int* target, int value);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void AfxThrowOleException(int hr);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void AfxThrowMemoryException();
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void InitializeCriticalSection(_RTL_CRITICAL_SECTION* criticalSection);
@@ -55,105 +66,137 @@ internal class Module
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void NativeCleanup(void* memory);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int _DllMainCRTStartup(void* module, uint reason, void* reserved);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void Sleep(uint milliseconds);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern uint GetCurrentThreadId();
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod01(CSCSkin3* skin, int value1);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* @new(uint size);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod02(CSCSkin3* skin, int value1);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod03(CSCSkin3* skin);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod04(CSCSkin3* skin);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod05(CSCSkin3* skin, int value1);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod06(CSCSkin3* skin, int value1);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod07(CSCSkin3* skin);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod08(CSCSkin3* skin);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod09(CSCSkin3* skin, int value1, int value2);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod10(CSCSkin3* skin, int value1, int value2);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod11(CSCSkin3* skin, int value1, int value2);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod12(CSCSkin3* skin, int value1, int value2);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod13(CSCSkin3* skin, int value1, int value2);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod14(CSCSkin3* skin, int value1);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod15(CSCSkin3* skin, int value1);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod16(CSCSkin3* skin);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod17(CSCSkin3* skin, int value1);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod18(CSCSkin3* skin, int value1, int value2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod19(CSCSkin3* skin, int value1, int value2);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod20(CSCSkin3* skin, short value1);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod21(CSCSkin3* skin, short value1);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod22(CSCSkin3* skin, int value1, short value2);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod23(CSCSkin3* skin);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod24(CSCSkin3* skin, int value1, int value2);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod25(CSCSkin3* skin, int value1, int value2);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod26(CSCSkin3* skin, int value1, double value2, double value3, double value4, double value5);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod27(CSCSkin3* skin, int value1);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod28(CSCSkin3* skin);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern uint GetSysColor(int index);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SendMessageA(HWND__* hwnd, uint message, uint wParam, int lParam);
@@ -163,12 +206,14 @@ internal class Module
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe ATL.IAtlStringMgr* AfxGetStringManager();
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod29(CSCSkin3* skin, ushort* text1, ushort* text2, ushort* text3, ushort* text4);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe ushort* SysAllocString(ushort* source);
+    [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod30(CSCSkin3* skin, ushort* text);
@@ -230,6 +275,67 @@ internal class Module
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint strlen(sbyte* text);
+
+    [DllImport(Engine)]
+    public static extern unsafe void* GetSkfManager();
+    [DllImport(Engine)]
+    public static extern unsafe CSCControlsManager* GetControlsManager(CListOfCtrlManagers* list, uint threadId);
+    [DllImport(Engine)]
+    public static extern unsafe int RemoveControl(CSCControlsManager* manager, int hwnd);
+
+    /// <summary>
+    /// The engine's skin manager; its per-thread control managers are listed at offset 4.
+    /// </summary>
+    public static unsafe void* gl_SkfManager
+    {
+        get { return GetSkfManager(); }
+    }
+
+    private unsafe delegate int WindowQuery(HWND__* hwnd);
+    private unsafe delegate int MenuQuery(HWND__* hwnd, int* cnt);
+
+    // The window callbacks that the engine calls on the windows it decorates; the fields keep
+    // the delegates alive while the engine holds their function pointers.
+    private static readonly unsafe WindowQuery IsDotNetControlQuery = MIsDotNetControl;
+    private static readonly unsafe WindowQuery IsWindowFrameQuery = MIsWindowFrame;
+    private static readonly unsafe WindowQuery IsMenuQuery = MIsMenu;
+    private static readonly unsafe MenuQuery IsMenuRightToLeftQuery = isMenuRightToLeft;
+
+    [DllImport(Engine)]
+    private static extern void SetWindowCallbacks(WindowQuery isDotNetControl, WindowQuery isWindowFrame, WindowQuery isMenu, MenuQuery isMenuRightToLeft);
+
+    /// <summary>
+    /// DllMain through _DllMainCRTStartup: process attach. The window callbacks are handed to
+    /// the engine here.
+    /// </summary>
+    public static unsafe void __crt_dll_initialize()
+    {
+        _DllMainCRTStartup(null, 1, null);
+        SetWindowCallbacks(IsDotNetControlQuery, IsWindowFrameQuery, IsMenuQuery, IsMenuRightToLeftQuery);
+    }
+
+    /// <summary>
+    /// DllMain through _DllMainCRTStartup: process detach.
+    /// </summary>
+    public static unsafe void __crt_dll_terminate()
+    {
+        _DllMainCRTStartup(null, 0, null);
+    }
+
+    /// <summary>
+    /// The Running Object Table, here the Visual Studio stand-in's.
+    /// </summary>
+    public static int GetRunningObjectTable2(int reserved, ref IRunningObjectTable rot)
+    {
+        rot = VisualStudioStandIn.RunningObjectTable.Shared;
+        return 0;
+    }
+
+    public static int CreateBindCtx2(int reserved, ref IBindCtx bindCtx)
+    {
+        bindCtx = new VisualStudioStandIn.BindCtx();
+        return 0;
+    }
 
     /// <summary>
     /// Out-of-memory is raised as a memory exception; any other HRESULT is raised as an OLE

@@ -243,12 +243,6 @@ namespace NorbeRel
 	[ToolboxBitmap(typeof(SyraVia))]
 	public partial class SyraVia : Component
 	{
-        /// <summary>
-        /// Native skin engine instance; every wrapper method below forwards to it, so it must be
-        /// set before any of them run.
-        /// </summary>
-        unsafe private CSCSkin3* scSkin;
-
         public string m_reg_name;
         public string m_company;
         public string m_email;
@@ -271,8 +265,8 @@ namespace NorbeRel
 			{
 				// Allocated with the native allocator rather than the managed heap, so the garbage
 				// collector neither moves nor frees it.
-				scSkin = (CSCSkin3*)Module1._imp_new(sizeof(CSCSkin3));
-				Module1.init3((CSCSkin3*)scSkin,1);
+				scSkin = (CSCSkin3*)Module.@new((uint)sizeof(CSCSkin3));
+				Module.SkinMethod01((CSCSkin3*)scSkin,1);
 				InitComponent();
 
 				flag = true;
@@ -288,145 +282,6 @@ namespace NorbeRel
 			}
         }
 
-        unsafe public int SetDecorationMode(int mode)
-        {
-             return Module1.setDecorationMode((CSCSkin3*)scSkin, mode);
-        }
-
-        unsafe public int ApplySkin()
-        {
-             return Module1.applySkin((CSCSkin3*)scSkin);
-        }
-
-        unsafe public int RemoveSkin()
-        {
-             return Module1.removeSkin((CSCSkin3*)scSkin);
-        }
-
-        unsafe public int UpdateWindow(int hWnd)
-        {
-             return Module1.updateWindow((CSCSkin3*)scSkin, hWnd);
-        }
-
-        unsafe public int UpdateControl(int nID)
-        {
-             return Module1.updateControl((CSCSkin3*)scSkin, nID); 
-        }
-
-        unsafe public int AddAdditionalThread()
-        {
-             return Module1.addAdditionalThread((CSCSkin3*)scSkin); 
-        }
-
-        unsafe public int DeleteAdditionalThread()
-        {
-             return Module1.deleteAdditionalThread((CSCSkin3*)scSkin); 
-        }
-
-		unsafe public int DecorateAs(int hWnd, int type)
-		{
-			return Module1.decorateAs((CSCSkin3*)scSkin, hWnd, type);
-		}
-
-		/// <summary>
-		/// Each bool is passed on as 1 or 0, and the U1 attribute marshals it as a single byte.
-		/// </summary>
-		unsafe public int ExcludeWnd(int hWnd, [MarshalAs(UnmanagedType.U1)] bool withchildren)
-		{
-			return Module1.excludeWnd((CSCSkin3*)scSkin, hWnd, withchildren ? 1 : 0);
-		}
-
-		unsafe public int ExcludeThreadWindows(int threadId, [MarshalAs(UnmanagedType.U1)] bool withchildren)
-		{
-			return Module1.excludeThreadWindows((CSCSkin3*)scSkin, threadId, withchildren ? 1 : 0);
-		}
-
-		unsafe public int IncludeWnd(int hWnd, [MarshalAs(UnmanagedType.U1)] bool withchildren)
-		{
-			return Module1.includeWnd((CSCSkin3*)scSkin, hWnd, withchildren ? 1 : 0);
-		}
-
-		unsafe public int IncludeThreadWindows(int threadId, [MarshalAs(UnmanagedType.U1)] bool withchildren)
-		{
-			return Module1.includeThreadWindows((CSCSkin3*)scSkin, threadId, withchildren ? 1 : 0);
-		}
-
-		unsafe public int DoDecorate(int hWnd)
-		{
-			return Module1.doDecorate((CSCSkin3*)scSkin, hWnd);
-		}
-
-		unsafe public int DoNotDecorate(int hWnd)
-		{
-			return Module1.doNotDecorate((CSCSkin3*)scSkin, hWnd);
-		}
-
-		unsafe public int DeInitDecoration()
-		{
-			return Module1.deInitDecoration((CSCSkin3*)scSkin);
-		}
-
-		unsafe public int InitDecoration([MarshalAs(UnmanagedType.U1)] bool mode)
-		{
-			return Module1.initDecoration((CSCSkin3*)scSkin, mode ? 1 : 0);
-		}
-
-		unsafe public int LoadSkinFromResource(int hModule, int hrsrcResInfo)
-		{
-			return Module1.loadSkinFromResource((CSCSkin3*)scSkin, hModule, hrsrcResInfo);
-		}
-
-		unsafe public int RemoveAddedSkin(short sID)
-		{
-			return Module1.removeAddedSkin((CSCSkin3*)scSkin, sID);
-		}
-
-		unsafe public int DeleteAddedSkin(short sID)
-		{
-			return Module1.deleteAddedSkin((CSCSkin3*)scSkin, sID);
-		}
-
-
-		unsafe public int ApplyAddedSkin(int hWnd, short sID)
-		{
-			return Module1.applyAddedSkin((CSCSkin3*)scSkin, hWnd, sID);
-		}
-
-		unsafe public int ClearSkin()
-		{
-			return Module1.clearSkin((CSCSkin3*)scSkin);
-		}
-
-		unsafe public int ClearWnd(int hWnd, [MarshalAs(UnmanagedType.U1)] bool withchildren)
-		{
-			return Module1.clearWnd((CSCSkin3*)scSkin, hWnd, withchildren ? 1 : 0);
-		}
-
-		unsafe public int BeginHSL(int type, int hslID)
-		{
-			return Module1.beginHSL((CSCSkin3*)scSkin, type, hslID);
-		}
-
-		unsafe public int ModifyHSL(int hslID, double hue, double saturation, double lightness, double opacity)
-		{
-			return Module1.modifyHSL((CSCSkin3*)scSkin, hslID, hue, saturation, lightness, opacity);
-		}
-
-		unsafe public int EndHSL(int hslID)
-		{
-			return Module1.endHSL((CSCSkin3*)scSkin, hslID);
-		}
-
-        static public int Init()
-        {
-			return 0;
-        }
-
-        static public int Terminate()
-        {
-			return 0;
-		}
-    
         /// <summary>
         /// Runs when the application exits, so decoration is torn down while the native engine is
         /// still allocated.
@@ -542,6 +397,7 @@ namespace NorbeRel
         public string SkinFile
         {
             get { return m_skinFile; }
+            set { m_skinFile = value; }
         }
 
 		/// <summary>
@@ -561,7 +417,7 @@ namespace NorbeRel
 			object obj = null;
 
 			// find DTE
-			if (Module1.GetRunningObjectTable2(0, ref rot_object) == 0)
+			if (Module.GetRunningObjectTable2(0, ref rot_object) == 0)
 			{
 				rot_object.EnumRunning(out rot_moniker);
 				if (rot_moniker != null)
@@ -571,7 +427,7 @@ namespace NorbeRel
 					rot_monikers = new IMoniker[100];
 					rot_moniker.Next(100, rot_monikers, IntPtr.Zero);
 
-					Module1.CreateBindCtx2(0, ref bctx);
+					Module.CreateBindCtx2(0, ref bctx);
 
 					string VisualStudioDTE80Prefix = "VisualStudio.DTE.8.0";
 					string VisualStudioDTE90Prefix = "VisualStudio.DTE.9.0";
@@ -599,7 +455,7 @@ namespace NorbeRel
 						if (lpszDisplayName.IndexOf(VisualStudioDTE90Prefix) != -1 && lpszDisplayName.IndexOf(processid) != -1)
 						{
 							rot_object.GetObject(rot_monikers[i], out obj);
-							*iVersion = 8;
+							*iVersion = 9;
 							return obj;
 						}
 					}

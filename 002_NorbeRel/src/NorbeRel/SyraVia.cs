@@ -9,7 +9,7 @@ namespace NorbeRel
 	/// of Skin Crafter.  
 	/// </summary>
 
-	public class SyraVia
+	public partial class SyraVia
 	{
 
 		// this is a reference only and is not threaded
@@ -19,39 +19,33 @@ namespace NorbeRel
 		// you.
 		private unsafe CSCSkin3* scSkin;
 
-		/// <summary>
-		/// Initializes a new instance of the <see cref="SyraVia" /> class.
-		/// </summary>
-		public unsafe SyraVia()
-		{
-			// Allocates the native object and keeps its pointer for the life of this wrapper.
-			// Nothing in this class ever releases it.
-			CSCSkin3* pinned = (CSCSkin3*) Module.@new(1);
-			// The flag is set only after the pointer has been handed to the local, so the finally
-			// block frees the allocation only when that hand-off did not complete.
-			bool pinnedTakeOver = false;   
-      CSCSkin3* scSkinTmp;
-			try
-			{
-				scSkinTmp = pinned;
-				pinnedTakeOver = true;
-			}
-			finally
-			{
-				// On the normal path the flag is true and the pointer is kept. Deleting here on
-				// success would leave scSkin dangling.
-				if (!pinnedTakeOver)
-				{
-					Module.delete(pinned);
-				}
-			}
-			// The field is assigned only after the try/finally has settled ownership, so it never
-			// holds a pointer that was just deleted.
-			scSkin = scSkinTmp;
-			// Runs only after scSkin is set. Every other instance method passes scSkin to the
-			// native side, so none of them should be reached before this call has finished.
-			Module.init_(scSkin, 1);
-		}
+		// decoration modes, see SetDecorationMode
+		public const int SC_STANDARD = 0;
+		public const int SC_CURVING = 1;
+		public const int SC_SMALL_CURVING = 2;
+		public const int SC_BOTTOM_CURVING = 3;
+		public const int SC_SHADOW = 4;
+		public const int SC_BIG_SHADOW = 5;
+		public const int SC_GOOD_SHADOW = 6;
+		public const int SC_FIXED_SHADOW = 7;
+		public const int SC_SPEEDY = 8;
+
+		// window types, see DecorateAs
+		public const int SC_AW_TYPE_NOCLIENT = 0;
+		public const int SC_AW_TYPE_DIALOG = 1;
+		public const int SC_AW_TYPE_MENU = 2;
+		public const int SC_AW_TYPE_RDIALOG = 3;
+		public const int SC_AW_TYPE_RBOX = 4;
+		public const int SC_AW_TYPE_RWINDOW = 5;
+		public const int SC_AW_TYPE_BOX = 6;
+		public const int SC_AW_TYPE_WINDOW = 7;
+
+		// color types, see BeginHSL
+		public const int SC_LAYER_COLOR = 0;
+		public const int SC_BK_COLOR = 1;
+		public const int SC_BKGR_COLOR = 2;
+		public const int SC_ADD_COLOR = 3;
+
 
 	 	/// <summary>
 		/// Sets the format of decorating (non-client area).
@@ -83,7 +77,7 @@ namespace NorbeRel
 		{
 		    // The mode value goes to the native call unchecked. Range checking, if any, happens on
 		    // the native side.
-		    return Module.@set_windows(scSkin, mode);
+		    return Module.SkinMethod02(scSkin, mode);
 		}
 
 
@@ -96,7 +90,7 @@ namespace NorbeRel
 		/// </remarks>
 		public unsafe int ApplySkin()
 		{
-			return Module.apply(scSkin);
+			return Module.SkinMethod03(scSkin);
 		}
 
 
@@ -109,7 +103,7 @@ namespace NorbeRel
 		/// </remarks>
 		public unsafe int RemoveSkin()
 		{
-			return Module.remove(scSkin);
+			return Module.SkinMethod04(scSkin);
 		}
 
 		/// <summary>
@@ -121,7 +115,7 @@ namespace NorbeRel
 		{
 			// Window handles are taken as a 32-bit int throughout this class and passed through
 			// unchanged.
-			return Module.update_window(scSkin, hWnd);
+			return Module.SkinMethod05(scSkin, hWnd);
 		}
 
 		/// <summary>
@@ -136,7 +130,7 @@ namespace NorbeRel
 		/// </remarks>
 		public unsafe int UpdateControl(int nID)
 		{
-			return Module.update_control(scSkin, nID);
+			return Module.SkinMethod06(scSkin, nID);
 		}
 
 		/// <summary>
@@ -147,7 +141,7 @@ namespace NorbeRel
 		{
 			// Pairs with DeleteAdditionalThread, which calls the matching native function on the
 			// same object.
-			return Module.play_safe(scSkin);
+			return Module.SkinMethod07(scSkin);
 		}
 
 		/// <summary>
@@ -156,7 +150,7 @@ namespace NorbeRel
 		/// <returns>success code</returns>
 		public unsafe int DeleteAdditionalThread()
 		{
-			return Module.play_unsafe(scSkin);
+			return Module.SkinMethod08(scSkin);
 		}
 	
 
@@ -182,7 +176,7 @@ namespace NorbeRel
 		public unsafe int DecorateAs(int hWnd, int type)
 		{
 			// The type value is passed through unchecked, as with SetDecorationMode.
-			return Module.apply_as(scSkin, hWnd, type);
+			return Module.SkinMethod09(scSkin, hWnd, type);
 		}
 
 		/// <summary>
@@ -200,7 +194,7 @@ namespace NorbeRel
 			// The bool is sent as the integer 1 or 0, never any other value. The U1 marshalling
 			// attribute on the parameter describes a one-byte bool for callers that marshal this
 			// method.
-			return Module.exclude_wnd(scSkin, hWnd, withchildren ? 1 : 0);
+			return Module.SkinMethod10(scSkin, hWnd, withchildren ? 1 : 0);
 		}
 
 		/// <summary>
@@ -213,7 +207,7 @@ namespace NorbeRel
 		{
 			// Same 1/0 mapping as ExcludeWnd. The first argument is a thread id, not a window
 			// handle.
-			return Module.exclude_thread_wnds(scSkin, threadId, withchildren ? 1 : 0);
+			return Module.SkinMethod11(scSkin, threadId, withchildren ? 1 : 0);
 		}
 
 		/// <summary>
@@ -230,7 +224,7 @@ namespace NorbeRel
 		{
 			// Same 1/0 mapping as ExcludeWnd. Per the remarks, ApplySkin is called after the
 			// inclusion changes are finished.
-			return Module.incl_wnd(scSkin, hWnd, withchildren ? 1 : 0); 
+			return Module.SkinMethod12(scSkin, hWnd, withchildren ? 1 : 0); 
 		}
 
 		/// <summary>
@@ -242,7 +236,7 @@ namespace NorbeRel
 		public unsafe int IncludeThreadWindows(int threadId, [MarshalAs(UnmanagedType.U1)] bool withchildren)
 		{
 			// Same 1/0 mapping as ExcludeWnd, applied to every window of the given thread.
-			return Module.incl_thread_wnds(scSkin, threadId, withchildren ? 1 : 0); 
+			return Module.SkinMethod13(scSkin, threadId, withchildren ? 1 : 0); 
 		}
 
 	/// <summary>
@@ -252,7 +246,18 @@ namespace NorbeRel
 		/// <returns>success code</returns>
 		public unsafe int DoDecorate(int hWnd)
 		{
-			return Module.decorate(scSkin, hWnd); 
+			int result = Module.SkinMethod14(scSkin, hWnd);
+			// A decorated .NET form reports its removed controls to the engine's control manager.
+			Form form = Control.FromHandle(new IntPtr(hWnd)) as Form;
+			if (form != null && !SCWndToSCNWMap.ContainsKey(hWnd))
+			{
+				SCNativeWindow window = new SCNativeWindow();
+				window.AssignHandle(form.Handle);
+				SCWndToSCNWMap[hWnd] = window;
+				form.ControlRemoved += new ControlEventHandler(SCNativeWindow.SCControlRemoved);
+				form.Resize += new EventHandler(SCNativeWindow.SCResize);
+			}
+			return result;
 		}
 
 		/// <summary>
@@ -262,7 +267,7 @@ namespace NorbeRel
 		/// <returns>success code</returns>
 		public unsafe int DoNotDecorate(int hWnd)
 		{
-			return Module.undecorate(scSkin, hWnd); 
+			return Module.SkinMethod15(scSkin, hWnd); 
 		}
 
 		/// <summary>
@@ -272,7 +277,7 @@ namespace NorbeRel
 		/// <delphi>SC_Remove</delphi>
 		public unsafe int DeInitDecoration()
 		{
-			return Module.deinit(scSkin);
+			return Module.SkinMethod16(scSkin);
 		}
 
 	  /// <summary>
@@ -290,7 +295,7 @@ namespace NorbeRel
 		public unsafe int InitDecoration([MarshalAs(UnmanagedType.U1)] bool mode)
 		{
 		    // The bool is sent as 1 or 0.
-		    return Module.init(scSkin, mode ? 1 : 0);
+		    return Module.SkinMethod17(scSkin, mode ? 1 : 0);
 		}
 
 
@@ -303,7 +308,7 @@ namespace NorbeRel
 		public unsafe int LoadSkinFromResource(int hModule, int hrsrcResInfo)
 		{
 			// Both handles are passed as 32-bit ints exactly as the caller supplies them.
-			return Module.@load_hrsrc_as_window(scSkin, hModule, hrsrcResInfo);
+			return Module.SkinMethod18(scSkin, hModule, hrsrcResInfo);
 		}
 
 		/// <summary>
@@ -314,7 +319,7 @@ namespace NorbeRel
 		{
 			// Skin ids are 16-bit here and in DeleteAddedSkin and ApplyAddedSkin, so the same
 			// short value identifies one skin across all three calls.
-			return Module.remove_added_skin(scSkin, sID);
+			return Module.SkinMethod20(scSkin, sID);
 		}
 
 		/// <summary>
@@ -322,7 +327,7 @@ namespace NorbeRel
 		/// </summary>
 		public unsafe int DeleteAddedSkin(short sID)
 		{
-			return Module.delete_added_skin(scSkin, sID);
+			return Module.SkinMethod21(scSkin, sID);
 		}
 
 	
@@ -334,7 +339,7 @@ namespace NorbeRel
 		/// <returns>success code</returns>
 		public unsafe int ApplyAddedSkin(int hWnd, short sID)
 		{
-			return Module.apply_added_skin(scSkin, hWnd, sID);
+			return Module.SkinMethod22(scSkin, hWnd, sID);
 		}
 
 		/// <summary>
@@ -343,7 +348,7 @@ namespace NorbeRel
 		/// <returns>success code</returns>
 		public unsafe int ClearSkin()
 		{
-			return Module.clear_skin(scSkin);
+			return Module.SkinMethod23(scSkin);
 		}
 
 		/// <summary>
@@ -355,7 +360,7 @@ namespace NorbeRel
 		public unsafe int ClearWnd(int hWnd, [MarshalAs(UnmanagedType.U1)] bool withchildren)
 		{
 			// Same 1/0 mapping for the children flag as ExcludeWnd.
-			return Module.clear_wnd(scSkin, hWnd, withchildren ? 1 : 0);
+			return Module.SkinMethod24(scSkin, hWnd, withchildren ? 1 : 0);
 		}
 	
 		/// <summary>
@@ -376,7 +381,7 @@ namespace NorbeRel
 		{
 			// The hslID given here is the id that ModifyHSL and EndHSL use to refer to the same
 			// change set.
-			return Module.begin_hsl(scSkin, type, hslID);
+			return Module.SkinMethod25(scSkin, type, hslID);
 		}
 
 		/// <summary>
@@ -393,7 +398,7 @@ namespace NorbeRel
 		{
 			// The four doubles are forwarded unchanged. The ranges stated in the doc comment are
 			// not enforced in this wrapper.
-			return Module.change_hsl(scSkin, hslID, hue, saturation, lightness, 
+			return Module.SkinMethod26(scSkin, hslID, hue, saturation, lightness, 
 							opacity);
 		}
 
@@ -405,7 +410,7 @@ namespace NorbeRel
 		public unsafe int EndHSL(int hslID)
 		{
 			// Uses the same hslID that was passed to BeginHSL.
-			return Module.end_hsl(scSkin, hslID);
+			return Module.SkinMethod27(scSkin, hslID);
 		}
 
 		/// <summary>
@@ -458,11 +463,36 @@ namespace NorbeRel
 		}
 
 		/// <summary>
+		/// Registers the licence keys.
+		/// </summary>
+		/// <returns>success code</returns>
+		public unsafe int InitLicenKeys(string regName, string company, string email, string licenKey)
+		{
+			fixed (char* name = regName, firm = company, mail = email, key = licenKey)
+			{
+				return Module.SkinMethod29(scSkin, (ushort*)name, (ushort*)firm, (ushort*)mail, (ushort*)key);
+			}
+		}
+
+		/// <summary>
+		/// Loads a skin from a *.skf file.
+		/// </summary>
+		/// <param name="file">skin file path</param>
+		/// <returns>success code</returns>
+		public unsafe int LoadSkinFromFile(string file)
+		{
+			fixed (char* path = file)
+			{
+				return Module.SkinMethod30(scSkin, (ushort*)path);
+			}
+		}
+
+		/// <summary>
 		///   Skin Crafter About dialog.
 		/// </summary>
 		public unsafe int AboutSyraVia()
 		{
-			return Module.about(scSkin);
+			return Module.SkinMethod28(scSkin);
 		}
 		}
 
