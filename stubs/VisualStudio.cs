@@ -5,21 +5,42 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices.ComTypes;
+using System.Runtime.Remoting;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 
 namespace VisualStudioStandIn
 {
     /// <summary>
-    /// An automation object that implements the EnvDTE interface given to it and answers from its
+    /// An automation object that implements the EnvDTE interfaces given to it and answers from its
     /// own members: property getters by name, Item(index) by the index's text.
     /// </summary>
-    public class AutomationObject : RealProxy
+    public class AutomationObject : RealProxy, IRemotingTypeInfo
     {
         private readonly Dictionary<string, object> members = new Dictionary<string, object>();
+        private readonly Type[] types;
 
-        public AutomationObject(Type type) : base(type)
+        public AutomationObject(params Type[] types) : base(types[0])
         {
+            this.types = types;
+        }
+
+        public string TypeName
+        {
+            get { return types[0].FullName; }
+            set { throw new NotSupportedException(); }
+        }
+
+        public bool CanCastTo(Type fromType, object o)
+        {
+            foreach (Type type in types)
+            {
+                if (fromType.IsAssignableFrom(type))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         public AutomationObject Set(string name, object value)
@@ -51,9 +72,10 @@ namespace VisualStudioStandIn
         /// <summary>
         /// Starts a development environment of the given version (8 or 9) for a process: one
         /// solution whose startup project is the given project, with an active configuration
-        /// holding the given properties. Its DTE is registered as "!VisualStudio.DTE.N.0:pid".
+        /// holding the given properties. Its DTE is registered as "!VisualStudio.DTE.N.0:pid";
+        /// the registration's cookie is returned.
         /// </summary>
-        public static object Start(int version, int processId, string projectName, string projectFullName, IDictionary<string, object> configurationProperties)
+        public static int Start(int version, int processId, string projectName, string projectFullName, IDictionary<string, object> configurationProperties)
         {
             AutomationObject properties = new AutomationObject(typeof(EnvDTE.Properties));
             foreach (KeyValuePair<string, object> pair in configurationProperties)
@@ -64,11 +86,10 @@ namespace VisualStudioStandIn
             AutomationObject manager = new AutomationObject(typeof(EnvDTE.ConfigurationManager)).Set("ActiveConfiguration", configuration);
             AutomationObject project = new AutomationObject(typeof(EnvDTE.Project)).Set("FullName", projectFullName).Set("ConfigurationManager", manager);
             AutomationObject projects = new AutomationObject(typeof(EnvDTE.Projects)).Set("Item(1)", project).Set("Item(" + projectName + ")", project);
-            AutomationObject build = new AutomationObject(typeof(EnvDTE80.SolutionBuild2)).Set("StartupProjects", new object[] { projectName });
-            AutomationObject solution = new AutomationObject(typeof(EnvDTE80.Solution2)).Set("SolutionBuild", build).Set("Projects", projects);
+            AutomationObject build = new AutomationObject(typeof(EnvDTE80.SolutionBuild2), typeof(EnvDTE.SolutionBuild)).Set("StartupProjects", new object[] { projectName });
+            AutomationObject solution = new AutomationObject(typeof(EnvDTE80.Solution2), typeof(EnvDTE.Solution)).Set("SolutionBuild", build).Set("Projects", projects);
             object dte = new AutomationObject(typeof(EnvDTE80.DTE2)).Set("Solution", solution).GetTransparentProxy();
-            RunningObjectTable.Shared.Register(0, dte, new ItemMoniker("!VisualStudio.DTE." + version + ".0:" + processId));
-            return dte;
+            return RunningObjectTable.Shared.Register(0, dte, new ItemMoniker("!VisualStudio.DTE." + version + ".0:" + processId));
         }
     }
 
@@ -76,15 +97,19 @@ namespace VisualStudioStandIn
     {
         public static readonly RunningObjectTable Shared = new RunningObjectTable();
 
-        private readonly List<KeyValuePair<IMoniker, object>> entries = new List<KeyValuePair<IMoniker, object>>();
+        private readonly SortedDictionary<int, KeyValuePair<IMoniker, object>> entries = new SortedDictionary<int, KeyValuePair<IMoniker, object>>();
+        private int lastCookie;
 
         public int Register(int grfFlags, object punkObject, IMoniker pmkObjectName)
         {
-            entries.Add(new KeyValuePair<IMoniker, object>(pmkObjectName, punkObject));
-            return entries.Count;
+            entries.Add(++lastCookie, new KeyValuePair<IMoniker, object>(pmkObjectName, punkObject));
+            return lastCookie;
         }
 
-        public void Revoke(int dwRegister) { throw new NotImplementedException(); }
+        public void Revoke(int dwRegister)
+        {
+            entries.Remove(dwRegister);
+        }
 
         public int IsRunning(IMoniker pmkObjectName) { throw new NotImplementedException(); }
 
@@ -92,7 +117,7 @@ namespace VisualStudioStandIn
         {
             ppunkObject = null;
             string name = ItemMoniker.NameOf(pmkObjectName);
-            foreach (KeyValuePair<IMoniker, object> entry in entries)
+            foreach (KeyValuePair<IMoniker, object> entry in entries.Values)
             {
                 if (ItemMoniker.NameOf(entry.Key) == name)
                 {
@@ -110,7 +135,7 @@ namespace VisualStudioStandIn
         public void EnumRunning(out IEnumMoniker ppenumMoniker)
         {
             List<IMoniker> monikers = new List<IMoniker>();
-            foreach (KeyValuePair<IMoniker, object> entry in entries)
+            foreach (KeyValuePair<IMoniker, object> entry in entries.Values)
             {
                 monikers.Add(entry.Key);
             }
