@@ -273,7 +273,7 @@ namespace NorbeRel
 			}
 			finally
 			{
-				// If allocation, init3 or InitComponent throws, the half-built component is
+				// If allocation, the engine init or InitComponent throws, the half-built component is
 				// disposed before the exception leaves the constructor.
 				if (flag == false)
 				{
