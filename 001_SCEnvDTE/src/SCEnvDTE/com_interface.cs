@@ -443,16 +443,17 @@ namespace NorbeRel
 						if (lpszDisplayName == null)
 							continue;
 
-						// Both prefix checks are plain substring matches; processid carries a
-						// leading colon so that the id matches only the number after the colon.
-						if (lpszDisplayName.IndexOf(VisualStudioDTE80Prefix) != -1 && lpszDisplayName.IndexOf(processid) != -1)
+						// Both prefix checks are plain substring matches; the display name must end
+						// with processid, which carries a leading colon, so only the whole id after
+						// the colon matches.
+						if (lpszDisplayName.IndexOf(VisualStudioDTE80Prefix) != -1 && lpszDisplayName.EndsWith(processid))
 						{
 							rot_object.GetObject(rot_monikers[i], out obj);
 							*iVersion = 8;
 							return obj;
 						}
 
-						if (lpszDisplayName.IndexOf(VisualStudioDTE90Prefix) != -1 && lpszDisplayName.IndexOf(processid) != -1)
+						if (lpszDisplayName.IndexOf(VisualStudioDTE90Prefix) != -1 && lpszDisplayName.EndsWith(processid))
 						{
 							rot_object.GetObject(rot_monikers[i], out obj);
 							*iVersion = 9;
