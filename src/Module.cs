@@ -80,7 +80,7 @@ internal class Module
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod01(CSCSkin3* skin, int value1);
+    public static extern unsafe int InitEngine(CSCSkin3* skin, int value1);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
@@ -88,110 +88,110 @@ internal class Module
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod02(CSCSkin3* skin, int value1);
+    public static extern unsafe int SetDecorationMode(CSCSkin3* skin, int value1);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod03(CSCSkin3* skin);
+    public static extern unsafe int ApplySkin(CSCSkin3* skin);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod04(CSCSkin3* skin);
+    public static extern unsafe int RemoveSkin(CSCSkin3* skin);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod05(CSCSkin3* skin, int value1);
+    public static extern unsafe int UpdateWindow(CSCSkin3* skin, int value1);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod06(CSCSkin3* skin, int value1);
+    public static extern unsafe int UpdateControl(CSCSkin3* skin, int value1);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod07(CSCSkin3* skin);
+    public static extern unsafe int AddAdditionalThread(CSCSkin3* skin);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod08(CSCSkin3* skin);
+    public static extern unsafe int DeleteAdditionalThread(CSCSkin3* skin);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod09(CSCSkin3* skin, int value1, int value2);
+    public static extern unsafe int DecorateAs(CSCSkin3* skin, int value1, int value2);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod10(CSCSkin3* skin, int value1, int value2);
+    public static extern unsafe int ExcludeWnd(CSCSkin3* skin, int value1, int value2);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod11(CSCSkin3* skin, int value1, int value2);
+    public static extern unsafe int ExcludeThreadWindows(CSCSkin3* skin, int value1, int value2);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod12(CSCSkin3* skin, int value1, int value2);
+    public static extern unsafe int IncludeWnd(CSCSkin3* skin, int value1, int value2);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod13(CSCSkin3* skin, int value1, int value2);
+    public static extern unsafe int IncludeThreadWindows(CSCSkin3* skin, int value1, int value2);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod14(CSCSkin3* skin, int value1);
+    public static extern unsafe int DoDecorate(CSCSkin3* skin, int value1);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod15(CSCSkin3* skin, int value1);
+    public static extern unsafe int DoNotDecorate(CSCSkin3* skin, int value1);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod16(CSCSkin3* skin);
+    public static extern unsafe int DeInitDecoration(CSCSkin3* skin);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod17(CSCSkin3* skin, int value1);
+    public static extern unsafe int InitDecoration(CSCSkin3* skin, int value1);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod18(CSCSkin3* skin, int value1, int value2);
+    public static extern unsafe int LoadSkinFromResource(CSCSkin3* skin, int value1, int value2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod19(CSCSkin3* skin, int value1, int value2);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod20(CSCSkin3* skin, short value1);
+    public static extern unsafe int RemoveAddedSkin(CSCSkin3* skin, short value1);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod21(CSCSkin3* skin, short value1);
+    public static extern unsafe int DeleteAddedSkin(CSCSkin3* skin, short value1);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod22(CSCSkin3* skin, int value1, short value2);
+    public static extern unsafe int ApplyAddedSkin(CSCSkin3* skin, int value1, short value2);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod23(CSCSkin3* skin);
+    public static extern unsafe int ClearSkin(CSCSkin3* skin);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod24(CSCSkin3* skin, int value1, int value2);
+    public static extern unsafe int ClearWnd(CSCSkin3* skin, int value1, int value2);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod25(CSCSkin3* skin, int value1, int value2);
+    public static extern unsafe int BeginHSL(CSCSkin3* skin, int value1, int value2);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod26(CSCSkin3* skin, int value1, double value2, double value3, double value4, double value5);
+    public static extern unsafe int ModifyHSL(CSCSkin3* skin, int value1, double value2, double value3, double value4, double value5);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod27(CSCSkin3* skin, int value1);
+    public static extern unsafe int EndHSL(CSCSkin3* skin, int value1);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod28(CSCSkin3* skin);
+    public static extern unsafe int About(CSCSkin3* skin);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
@@ -216,7 +216,7 @@ internal class Module
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SkinMethod30(CSCSkin3* skin, ushort* text);
+    public static extern unsafe int LoadSkinFromFile(CSCSkin3* skin, ushort* text);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod31(CSCSkin3* skin, ushort* text, ushort** result1, ushort** result2, ushort** result3, ushort** result4);

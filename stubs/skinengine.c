@@ -116,7 +116,7 @@ typedef struct { state_t *state; } CSCSkin3;
 
 void *new(unsigned size) { return calloc(1, size); }
 
-int SkinMethod01(CSCSkin3 *skin, int flags)
+int InitEngine(CSCSkin3 *skin, int flags)
 {
     skin->state = calloc(1, sizeof(state_t));
     if (skin->state == NULL) return SC_ERROR;
@@ -138,26 +138,26 @@ static void ask(state_t *st, int hwnd)
     fflush(stdout);
 }
 
-/* 02 decoration mode */
-int SkinMethod02(CSCSkin3 *skin, int mode) { skin->state->mode = mode; return SC_OK; }
+/* decoration mode */
+int SetDecorationMode(CSCSkin3 *skin, int mode) { skin->state->mode = mode; return SC_OK; }
 
-/* 03 apply, 04 remove */
-int SkinMethod03(CSCSkin3 *skin)
+/* apply, remove */
+int ApplySkin(CSCSkin3 *skin)
 {
     if (!skin->state->skin_loaded) return SC_ERROR;
     skin->state->applied = 1;
     return SC_OK;
 }
 
-int SkinMethod04(CSCSkin3 *skin)
+int RemoveSkin(CSCSkin3 *skin)
 {
     if (!skin->state->applied) return SC_ERROR;
     skin->state->applied = 0;
     return SC_OK;
 }
 
-/* 05 update window, 06 update control */
-int SkinMethod05(CSCSkin3 *skin, int hwnd)
+/* update window, update control */
+int UpdateWindow(CSCSkin3 *skin, int hwnd)
 {
     if (!skin->state->applied) return SC_ERROR;
     ask(skin->state, hwnd);
@@ -165,25 +165,25 @@ int SkinMethod05(CSCSkin3 *skin, int hwnd)
     return SC_OK;
 }
 
-int SkinMethod06(CSCSkin3 *skin, int id)
+int UpdateControl(CSCSkin3 *skin, int id)
 {
     if (!skin->state->applied) return SC_ERROR;
     skin->state->control = id;
     return SC_OK;
 }
 
-/* 07 / 08 additional threads */
-int SkinMethod07(CSCSkin3 *skin) { skin->state->threads++; return SC_OK; }
+/* additional threads */
+int AddAdditionalThread(CSCSkin3 *skin) { skin->state->threads++; return SC_OK; }
 
-int SkinMethod08(CSCSkin3 *skin)
+int DeleteAdditionalThread(CSCSkin3 *skin)
 {
     if (skin->state->threads == 0) return SC_ERROR;
     skin->state->threads--;
     return SC_OK;
 }
 
-/* 09 decorate as, 14 decorate, 15 undecorate */
-int SkinMethod09(CSCSkin3 *skin, int hwnd, int type)
+/* decorate as, decorate, undecorate */
+int DecorateAs(CSCSkin3 *skin, int hwnd, int type)
 {
     state_t *st = skin->state;
     entry_t *e;
@@ -194,11 +194,11 @@ int SkinMethod09(CSCSkin3 *skin, int hwnd, int type)
     return SC_OK;
 }
 
-int SkinMethod14(CSCSkin3 *skin, int hwnd) { return SkinMethod09(skin, hwnd, -1); }
+int DoDecorate(CSCSkin3 *skin, int hwnd) { return DecorateAs(skin, hwnd, -1); }
 
-int SkinMethod15(CSCSkin3 *skin, int hwnd) { return drop(&skin->state->decorated, hwnd); }
+int DoNotDecorate(CSCSkin3 *skin, int hwnd) { return drop(&skin->state->decorated, hwnd); }
 
-/* 10 / 11 exclude, 12 / 13 include windows and threads */
+/* exclude, include windows and threads */
 static int move(set_t *from, set_t *to, int key, int children)
 {
     entry_t *e = put(to, key);
@@ -208,13 +208,13 @@ static int move(set_t *from, set_t *to, int key, int children)
     return SC_OK;
 }
 
-int SkinMethod10(CSCSkin3 *s, int hwnd, int children) { return move(&s->state->included, &s->state->excluded, hwnd, children); }
-int SkinMethod11(CSCSkin3 *s, int thread, int children) { return move(&s->state->included_threads, &s->state->excluded_threads, thread, children); }
-int SkinMethod12(CSCSkin3 *s, int hwnd, int children) { return move(&s->state->excluded, &s->state->included, hwnd, children); }
-int SkinMethod13(CSCSkin3 *s, int thread, int children) { return move(&s->state->excluded_threads, &s->state->included_threads, thread, children); }
+int ExcludeWnd(CSCSkin3 *s, int hwnd, int children) { return move(&s->state->included, &s->state->excluded, hwnd, children); }
+int ExcludeThreadWindows(CSCSkin3 *s, int thread, int children) { return move(&s->state->included_threads, &s->state->excluded_threads, thread, children); }
+int IncludeWnd(CSCSkin3 *s, int hwnd, int children) { return move(&s->state->excluded, &s->state->included, hwnd, children); }
+int IncludeThreadWindows(CSCSkin3 *s, int thread, int children) { return move(&s->state->excluded_threads, &s->state->included_threads, thread, children); }
 
-/* 16 deinit decoration resets every window, 17 init decoration */
-int SkinMethod16(CSCSkin3 *skin)
+/* deinit decoration resets every window, init decoration */
+int DeInitDecoration(CSCSkin3 *skin)
 {
     if (!skin->state->decoration) return SC_ERROR;
     skin->state->decoration = 0;
@@ -222,11 +222,11 @@ int SkinMethod16(CSCSkin3 *skin)
     return SC_OK;
 }
 
-int SkinMethod17(CSCSkin3 *skin, int mode) { skin->state->decoration = 1; return SC_OK; }
+int InitDecoration(CSCSkin3 *skin, int mode) { skin->state->decoration = 1; return SC_OK; }
 
-/* 18 load skin from a resource handle, 30 from a file: the first line names the skin, each
+/* load skin from a resource handle, or from a file: the first line names the skin, each
  * further non-empty line is an added skin style, numbered from 1 */
-int SkinMethod18(CSCSkin3 *skin, int module, int resource)
+int LoadSkinFromResource(CSCSkin3 *skin, int module, int resource)
 {
     if (resource == 0) return SC_ERROR;
     snprintf(skin->state->skin, sizeof skin->state->skin, "resource %d of module %d", resource, module);
@@ -252,7 +252,7 @@ static void utf8(const uint16_t *text, char *out, size_t size)
     out[n] = 0;
 }
 
-int SkinMethod30(CSCSkin3 *skin, const uint16_t *file)
+int LoadSkinFromFile(CSCSkin3 *skin, const uint16_t *file)
 {
     state_t *st = skin->state;
     char path[4096], line[256];
@@ -272,8 +272,8 @@ int SkinMethod30(CSCSkin3 *skin, const uint16_t *file)
     return SC_OK;
 }
 
-/* 20 remove / 21 delete / 22 apply added skin */
-int SkinMethod20(CSCSkin3 *skin, short id)
+/* remove / delete / apply added skin */
+int RemoveAddedSkin(CSCSkin3 *skin, short id)
 {
     state_t *st = skin->state;
     if (!find(&st->added, id)) return SC_ERROR;
@@ -282,13 +282,13 @@ int SkinMethod20(CSCSkin3 *skin, short id)
     return SC_OK;
 }
 
-int SkinMethod21(CSCSkin3 *skin, short id)
+int DeleteAddedSkin(CSCSkin3 *skin, short id)
 {
-    if (SkinMethod20(skin, id) == SC_ERROR) return SC_ERROR;
+    if (RemoveAddedSkin(skin, id) == SC_ERROR) return SC_ERROR;
     return drop(&skin->state->added, id);
 }
 
-int SkinMethod22(CSCSkin3 *skin, int hwnd, short id)
+int ApplyAddedSkin(CSCSkin3 *skin, int hwnd, short id)
 {
     entry_t *e;
     if (!find(&skin->state->added, id) || (e = put(&skin->state->added_on, hwnd)) == NULL) return SC_ERROR;
@@ -296,8 +296,8 @@ int SkinMethod22(CSCSkin3 *skin, int hwnd, short id)
     return SC_OK;
 }
 
-/* 23 clear skin, 24 clear window */
-int SkinMethod23(CSCSkin3 *skin)
+/* clear skin, clear window */
+int ClearSkin(CSCSkin3 *skin)
 {
     state_t *st = skin->state;
     st->skin_loaded = st->applied = 0;
@@ -306,15 +306,15 @@ int SkinMethod23(CSCSkin3 *skin)
     return SC_OK;
 }
 
-int SkinMethod24(CSCSkin3 *skin, int hwnd, int children)
+int ClearWnd(CSCSkin3 *skin, int hwnd, int children)
 {
     state_t *st = skin->state;
     int held = drop(&st->decorated, hwnd) | drop(&st->included, hwnd) | drop(&st->excluded, hwnd) | drop(&st->added_on, hwnd);
     return held ? SC_OK : SC_ERROR;
 }
 
-/* 25 begin / 26 modify / 27 end HSL */
-int SkinMethod25(CSCSkin3 *skin, int type, int id)
+/* begin / modify / end HSL */
+int BeginHSL(CSCSkin3 *skin, int type, int id)
 {
     entry_t *e = put(&skin->state->hsl, id);
     if (e == NULL) return SC_ERROR;
@@ -322,7 +322,7 @@ int SkinMethod25(CSCSkin3 *skin, int type, int id)
     return SC_OK;
 }
 
-int SkinMethod26(CSCSkin3 *skin, int id, double hue, double saturation, double lightness, double opacity)
+int ModifyHSL(CSCSkin3 *skin, int id, double hue, double saturation, double lightness, double opacity)
 {
     entry_t *e = find(&skin->state->hsl, id);
     if (e == NULL) return SC_ERROR;
@@ -333,10 +333,10 @@ int SkinMethod26(CSCSkin3 *skin, int id, double hue, double saturation, double l
     return SC_OK;
 }
 
-int SkinMethod27(CSCSkin3 *skin, int id) { return drop(&skin->state->hsl, id); }
+int EndHSL(CSCSkin3 *skin, int id) { return drop(&skin->state->hsl, id); }
 
-/* 28 about: the engine's dialog is not shown here */
-int SkinMethod28(CSCSkin3 *skin)
+/* about: the engine's dialog is not shown here */
+int About(CSCSkin3 *skin)
 {
     printf("engine: about, skin \"%s\", %s\n", skin->state->skin, skin->state->registered ? "registered" : "unregistered");
     fflush(stdout);

@@ -77,7 +77,7 @@ namespace NorbeRel
 		{
 		    // The mode value goes to the native call unchecked. Range checking, if any, happens on
 		    // the native side.
-		    return Module.SkinMethod02(scSkin, mode);
+		    return Module.SetDecorationMode(scSkin, mode);
 		}
 
 
@@ -90,7 +90,7 @@ namespace NorbeRel
 		/// </remarks>
 		public unsafe int ApplySkin()
 		{
-			return Module.SkinMethod03(scSkin);
+			return Module.ApplySkin(scSkin);
 		}
 
 
@@ -103,7 +103,7 @@ namespace NorbeRel
 		/// </remarks>
 		public unsafe int RemoveSkin()
 		{
-			return Module.SkinMethod04(scSkin);
+			return Module.RemoveSkin(scSkin);
 		}
 
 		/// <summary>
@@ -115,7 +115,7 @@ namespace NorbeRel
 		{
 			// Window handles are taken as a 32-bit int throughout this class and passed through
 			// unchanged.
-			return Module.SkinMethod05(scSkin, hWnd);
+			return Module.UpdateWindow(scSkin, hWnd);
 		}
 
 		/// <summary>
@@ -130,7 +130,7 @@ namespace NorbeRel
 		/// </remarks>
 		public unsafe int UpdateControl(int nID)
 		{
-			return Module.SkinMethod06(scSkin, nID);
+			return Module.UpdateControl(scSkin, nID);
 		}
 
 		/// <summary>
@@ -141,7 +141,7 @@ namespace NorbeRel
 		{
 			// Pairs with DeleteAdditionalThread, which calls the matching native function on the
 			// same object.
-			return Module.SkinMethod07(scSkin);
+			return Module.AddAdditionalThread(scSkin);
 		}
 
 		/// <summary>
@@ -150,7 +150,7 @@ namespace NorbeRel
 		/// <returns>success code</returns>
 		public unsafe int DeleteAdditionalThread()
 		{
-			return Module.SkinMethod08(scSkin);
+			return Module.DeleteAdditionalThread(scSkin);
 		}
 	
 
@@ -176,7 +176,7 @@ namespace NorbeRel
 		public unsafe int DecorateAs(int hWnd, int type)
 		{
 			// The type value is passed through unchecked, as with SetDecorationMode.
-			return Module.SkinMethod09(scSkin, hWnd, type);
+			return Module.DecorateAs(scSkin, hWnd, type);
 		}
 
 		/// <summary>
@@ -194,7 +194,7 @@ namespace NorbeRel
 			// The bool is sent as the integer 1 or 0, never any other value. The U1 marshalling
 			// attribute on the parameter describes a one-byte bool for callers that marshal this
 			// method.
-			return Module.SkinMethod10(scSkin, hWnd, withchildren ? 1 : 0);
+			return Module.ExcludeWnd(scSkin, hWnd, withchildren ? 1 : 0);
 		}
 
 		/// <summary>
@@ -207,7 +207,7 @@ namespace NorbeRel
 		{
 			// Same 1/0 mapping as ExcludeWnd. The first argument is a thread id, not a window
 			// handle.
-			return Module.SkinMethod11(scSkin, threadId, withchildren ? 1 : 0);
+			return Module.ExcludeThreadWindows(scSkin, threadId, withchildren ? 1 : 0);
 		}
 
 		/// <summary>
@@ -224,7 +224,7 @@ namespace NorbeRel
 		{
 			// Same 1/0 mapping as ExcludeWnd. Per the remarks, ApplySkin is called after the
 			// inclusion changes are finished.
-			return Module.SkinMethod12(scSkin, hWnd, withchildren ? 1 : 0); 
+			return Module.IncludeWnd(scSkin, hWnd, withchildren ? 1 : 0); 
 		}
 
 		/// <summary>
@@ -236,7 +236,7 @@ namespace NorbeRel
 		public unsafe int IncludeThreadWindows(int threadId, [MarshalAs(UnmanagedType.U1)] bool withchildren)
 		{
 			// Same 1/0 mapping as ExcludeWnd, applied to every window of the given thread.
-			return Module.SkinMethod13(scSkin, threadId, withchildren ? 1 : 0); 
+			return Module.IncludeThreadWindows(scSkin, threadId, withchildren ? 1 : 0); 
 		}
 
 	/// <summary>
@@ -246,7 +246,7 @@ namespace NorbeRel
 		/// <returns>success code</returns>
 		public unsafe int DoDecorate(int hWnd)
 		{
-			int result = Module.SkinMethod14(scSkin, hWnd);
+			int result = Module.DoDecorate(scSkin, hWnd);
 			// A decorated .NET form reports its removed controls to the engine's control manager.
 			Form form = Control.FromHandle(new IntPtr(hWnd)) as Form;
 			if (form != null && !SCWndToSCNWMap.ContainsKey(hWnd))
@@ -267,7 +267,7 @@ namespace NorbeRel
 		/// <returns>success code</returns>
 		public unsafe int DoNotDecorate(int hWnd)
 		{
-			return Module.SkinMethod15(scSkin, hWnd); 
+			return Module.DoNotDecorate(scSkin, hWnd); 
 		}
 
 		/// <summary>
@@ -277,7 +277,7 @@ namespace NorbeRel
 		/// <delphi>SC_Remove</delphi>
 		public unsafe int DeInitDecoration()
 		{
-			return Module.SkinMethod16(scSkin);
+			return Module.DeInitDecoration(scSkin);
 		}
 
 	  /// <summary>
@@ -295,7 +295,7 @@ namespace NorbeRel
 		public unsafe int InitDecoration([MarshalAs(UnmanagedType.U1)] bool mode)
 		{
 		    // The bool is sent as 1 or 0.
-		    return Module.SkinMethod17(scSkin, mode ? 1 : 0);
+		    return Module.InitDecoration(scSkin, mode ? 1 : 0);
 		}
 
 
@@ -308,7 +308,7 @@ namespace NorbeRel
 		public unsafe int LoadSkinFromResource(int hModule, int hrsrcResInfo)
 		{
 			// Both handles are passed as 32-bit ints exactly as the caller supplies them.
-			return Module.SkinMethod18(scSkin, hModule, hrsrcResInfo);
+			return Module.LoadSkinFromResource(scSkin, hModule, hrsrcResInfo);
 		}
 
 		/// <summary>
@@ -319,7 +319,7 @@ namespace NorbeRel
 		{
 			// Skin ids are 16-bit here and in DeleteAddedSkin and ApplyAddedSkin, so the same
 			// short value identifies one skin across all three calls.
-			return Module.SkinMethod20(scSkin, sID);
+			return Module.RemoveAddedSkin(scSkin, sID);
 		}
 
 		/// <summary>
@@ -327,7 +327,7 @@ namespace NorbeRel
 		/// </summary>
 		public unsafe int DeleteAddedSkin(short sID)
 		{
-			return Module.SkinMethod21(scSkin, sID);
+			return Module.DeleteAddedSkin(scSkin, sID);
 		}
 
 	
@@ -339,7 +339,7 @@ namespace NorbeRel
 		/// <returns>success code</returns>
 		public unsafe int ApplyAddedSkin(int hWnd, short sID)
 		{
-			return Module.SkinMethod22(scSkin, hWnd, sID);
+			return Module.ApplyAddedSkin(scSkin, hWnd, sID);
 		}
 
 		/// <summary>
@@ -348,7 +348,7 @@ namespace NorbeRel
 		/// <returns>success code</returns>
 		public unsafe int ClearSkin()
 		{
-			return Module.SkinMethod23(scSkin);
+			return Module.ClearSkin(scSkin);
 		}
 
 		/// <summary>
@@ -360,7 +360,7 @@ namespace NorbeRel
 		public unsafe int ClearWnd(int hWnd, [MarshalAs(UnmanagedType.U1)] bool withchildren)
 		{
 			// Same 1/0 mapping for the children flag as ExcludeWnd.
-			return Module.SkinMethod24(scSkin, hWnd, withchildren ? 1 : 0);
+			return Module.ClearWnd(scSkin, hWnd, withchildren ? 1 : 0);
 		}
 	
 		/// <summary>
@@ -381,7 +381,7 @@ namespace NorbeRel
 		{
 			// The hslID given here is the id that ModifyHSL and EndHSL use to refer to the same
 			// change set.
-			return Module.SkinMethod25(scSkin, type, hslID);
+			return Module.BeginHSL(scSkin, type, hslID);
 		}
 
 		/// <summary>
@@ -398,7 +398,7 @@ namespace NorbeRel
 		{
 			// The four doubles are forwarded unchanged. The ranges stated in the doc comment are
 			// not enforced in this wrapper.
-			return Module.SkinMethod26(scSkin, hslID, hue, saturation, lightness, 
+			return Module.ModifyHSL(scSkin, hslID, hue, saturation, lightness, 
 							opacity);
 		}
 
@@ -410,7 +410,7 @@ namespace NorbeRel
 		public unsafe int EndHSL(int hslID)
 		{
 			// Uses the same hslID that was passed to BeginHSL.
-			return Module.SkinMethod27(scSkin, hslID);
+			return Module.EndHSL(scSkin, hslID);
 		}
 
 		/// <summary>
@@ -483,7 +483,7 @@ namespace NorbeRel
 		{
 			fixed (char* path = file)
 			{
-				return Module.SkinMethod30(scSkin, (ushort*)path);
+				return Module.LoadSkinFromFile(scSkin, (ushort*)path);
 			}
 		}
 
@@ -492,7 +492,7 @@ namespace NorbeRel
 		/// </summary>
 		public unsafe int AboutSyraVia()
 		{
-			return Module.SkinMethod28(scSkin);
+			return Module.About(scSkin);
 		}
 		}
 

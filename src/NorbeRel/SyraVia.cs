@@ -35,7 +35,7 @@ namespace NorbeRel
 				// Allocated with the native allocator rather than the managed heap, so the garbage
 				// collector neither moves nor frees it.
 				scSkin = (CSCSkin3*)Module.@new((uint)sizeof(CSCSkin3));
-				Module.SkinMethod01((CSCSkin3*)scSkin,1);
+				Module.InitEngine((CSCSkin3*)scSkin,1);
 				InitComponent();
 
 				flag = true;
