@@ -80,7 +80,7 @@ internal class Module
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int InitEngine(CSCSkin3* skin, int value1);
+    public static extern unsafe int InitEngine(CSCSkin3* skin, int flags);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
@@ -88,7 +88,7 @@ internal class Module
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int SetDecorationMode(CSCSkin3* skin, int value1);
+    public static extern unsafe int SetDecorationMode(CSCSkin3* skin, int mode);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
@@ -100,11 +100,11 @@ internal class Module
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int UpdateWindow(CSCSkin3* skin, int value1);
+    public static extern unsafe int UpdateWindow(CSCSkin3* skin, int hWnd);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int UpdateControl(CSCSkin3* skin, int value1);
+    public static extern unsafe int UpdateControl(CSCSkin3* skin, int nID);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
@@ -116,31 +116,31 @@ internal class Module
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int DecorateAs(CSCSkin3* skin, int value1, int value2);
+    public static extern unsafe int DecorateAs(CSCSkin3* skin, int hWnd, int type);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int ExcludeWnd(CSCSkin3* skin, int value1, int value2);
+    public static extern unsafe int ExcludeWnd(CSCSkin3* skin, int hWnd, int withChildren);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int ExcludeThreadWindows(CSCSkin3* skin, int value1, int value2);
+    public static extern unsafe int ExcludeThreadWindows(CSCSkin3* skin, int threadId, int withChildren);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int IncludeWnd(CSCSkin3* skin, int value1, int value2);
+    public static extern unsafe int IncludeWnd(CSCSkin3* skin, int hWnd, int withChildren);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int IncludeThreadWindows(CSCSkin3* skin, int value1, int value2);
+    public static extern unsafe int IncludeThreadWindows(CSCSkin3* skin, int threadId, int withChildren);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int DoDecorate(CSCSkin3* skin, int value1);
+    public static extern unsafe int DoDecorate(CSCSkin3* skin, int hWnd);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int DoNotDecorate(CSCSkin3* skin, int value1);
+    public static extern unsafe int DoNotDecorate(CSCSkin3* skin, int hWnd);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
@@ -148,26 +148,26 @@ internal class Module
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int InitDecoration(CSCSkin3* skin, int value1);
+    public static extern unsafe int InitDecoration(CSCSkin3* skin, int mode);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int LoadSkinFromResource(CSCSkin3* skin, int value1, int value2);
+    public static extern unsafe int LoadSkinFromResource(CSCSkin3* skin, int hModule, int hrsrcResInfo);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod19(CSCSkin3* skin, int value1, int value2);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int RemoveAddedSkin(CSCSkin3* skin, short value1);
+    public static extern unsafe int RemoveAddedSkin(CSCSkin3* skin, short sID);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int DeleteAddedSkin(CSCSkin3* skin, short value1);
+    public static extern unsafe int DeleteAddedSkin(CSCSkin3* skin, short sID);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int ApplyAddedSkin(CSCSkin3* skin, int value1, short value2);
+    public static extern unsafe int ApplyAddedSkin(CSCSkin3* skin, int hWnd, short sID);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
@@ -175,19 +175,19 @@ internal class Module
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int ClearWnd(CSCSkin3* skin, int value1, int value2);
+    public static extern unsafe int ClearWnd(CSCSkin3* skin, int hWnd, int withChildren);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int BeginHSL(CSCSkin3* skin, int value1, int value2);
+    public static extern unsafe int BeginHSL(CSCSkin3* skin, int type, int hslID);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int ModifyHSL(CSCSkin3* skin, int value1, double value2, double value3, double value4, double value5);
+    public static extern unsafe int ModifyHSL(CSCSkin3* skin, int hslID, double hue, double saturation, double lightness, double opacity);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int EndHSL(CSCSkin3* skin, int value1);
+    public static extern unsafe int EndHSL(CSCSkin3* skin, int hslID);
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
@@ -216,7 +216,7 @@ internal class Module
     [DllImport(Engine)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int LoadSkinFromFile(CSCSkin3* skin, ushort* text);
+    public static extern unsafe int LoadSkinFromFile(CSCSkin3* skin, ushort* file);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SkinMethod31(CSCSkin3* skin, ushort* text, ushort** result1, ushort** result2, ushort** result3, ushort** result4);
@@ -325,13 +325,13 @@ internal class Module
     /// <summary>
     /// The Running Object Table, here the Visual Studio stand-in's.
     /// </summary>
-    public static int GetRunningObjectTable2(int reserved, ref IRunningObjectTable rot)
+    public static int GetRunningObjectTable(int reserved, ref IRunningObjectTable rot)
     {
         rot = VisualStudioStandIn.RunningObjectTable.Shared;
         return 0;
     }
 
-    public static int CreateBindCtx2(int reserved, ref IBindCtx bindCtx)
+    public static int CreateBindCtx(int reserved, ref IBindCtx bindCtx)
     {
         bindCtx = new VisualStudioStandIn.BindCtx();
         return 0;

@@ -186,7 +186,7 @@ namespace NorbeRel
 			object obj = null;
 
 			// find DTE
-			if (Module.GetRunningObjectTable2(0, ref rot_object) == 0)
+			if (Module.GetRunningObjectTable(0, ref rot_object) == 0)
 			{
 				rot_object.EnumRunning(out rot_moniker);
 				if (rot_moniker != null)
@@ -196,7 +196,7 @@ namespace NorbeRel
 					rot_monikers = new IMoniker[100];
 					rot_moniker.Next(100, rot_monikers, IntPtr.Zero);
 
-					Module.CreateBindCtx2(0, ref bctx);
+					Module.CreateBindCtx(0, ref bctx);
 
 					string VisualStudioDTE80Prefix = "VisualStudio.DTE.8.0";
 					string VisualStudioDTE90Prefix = "VisualStudio.DTE.9.0";
