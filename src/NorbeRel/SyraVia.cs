@@ -28,23 +28,23 @@ namespace NorbeRel
 
         unsafe public SyraVia()
         {
-			bool flag = false;
+			bool constructed = false;
 
 			try
 			{
 				// Allocated with the native allocator rather than the managed heap, so the garbage
 				// collector neither moves nor frees it.
 				scSkin = (CSCSkin3*)Module.@new((uint)sizeof(CSCSkin3));
-				Module.InitEngine((CSCSkin3*)scSkin,1);
+				Module.InitEngine(scSkin,1);
 				InitComponent();
 
-				flag = true;
+				constructed = true;
 			}
 			finally
 			{
 				// If allocation, the engine init or InitComponent throws, the half-built component is
 				// disposed before the exception leaves the constructor.
-				if (flag == false)
+				if (constructed == false)
 				{
 					this.Dispose(true);
 				}
@@ -102,7 +102,7 @@ namespace NorbeRel
         }
 
         /// <summary>
-        /// The strStkinFile argument is ignored; only the current skin is reapplied, and the result
+        /// The strSkinFile argument is ignored; only the current skin is reapplied, and the result
         /// is always 0.
         /// </summary>
         public int ChengeSkinForComponent(string strSkinFile)
